@@ -156,7 +156,7 @@ namespace uninstall
                 }
                 // The process is started and not awaited, so Main returns at once and the folder
                 // is removed after the uninstaller exits.
-                Process p = Process.Start(psi);
+                Process.Start(psi);
             }
             catch (Exception ex)
             {
