@@ -140,11 +140,10 @@ namespace uninstall
             {
                 // Директория приложения занята деинсталятором, поэтому удаляем её отдельным процессом с задержкой
                 Console.WriteLine($"Удаление директории приложения: {currentDir}");
-                string q = "deleting application files...";
                 ProcessStartInfo psi = new ProcessStartInfo();
                 // choice - ожидает возможного нажатия Y, но с таймаутом в 1 сек
                 // rd /s /q - удаление всех файлов и папок
-                psi.Arguments = $"/C echo {q} & choice /C Y /N /D Y /T 1 & rd /s /q \"{currentDir}\"";
+                psi.Arguments = $"/C echo deleting application files... & choice /C Y /N /D Y /T 1 & rd /s /q \"{currentDir}\"";
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 psi.CreateNoWindow = true;
                 psi.FileName = "cmd.exe";
